@@ -24,7 +24,8 @@ namespace GarraTo.Services
             // Set Instance which points to predefault values
             _instance = this;
 
-            _WebserviceURL = "https://ci.vendor.example/CustomWebservice/CCS.asmx";
+            // The setting GARRATO_WEBSERVICE_URL, when set, points the client at another address.
+            _WebserviceURL = System.Environment.GetEnvironmentVariable("GARRATO_WEBSERVICE_URL") ?? "https://ci.vendor.example/CustomWebservice/CCS.asmx";
 
             _Webservice = new ServicesAPI.CCS();
             _Webservice.Url = _WebserviceURL;

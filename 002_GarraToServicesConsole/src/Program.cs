@@ -1,5 +1,4 @@
 using GarraTo.Services;
-using GarraTo.Services.Win10Servicing;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -67,6 +66,16 @@ namespace GarraTo.Services.Console
                     {
                         case "license":
                             // Command: License
+                            RalbenorOneProduct product;
+                            if (Enum.TryParse(M, true, out product) && Enum.IsDefined(typeof(RalbenorOneProduct), product))
+                            {
+                                LicenseResults LR = License.GetInstance("").CheckLicenseForServiceEnum(product);
+                                Console.WriteLine(License.GetLicenseResultNice(LR));
+                                if (LR != LicenseResults.AccessGranted)
+                                    Environment.ExitCode = 30;
+                            }
+                            else
+                                Console.WriteLine("Error: Method '" + M + "' not recognized");
                             break;
 
                         case "capadrivers":
@@ -88,7 +97,7 @@ namespace GarraTo.Services.Console
                                         GetArgumentValue("Manufacturer", args),
                                         _Version,
                                         GetArgumentValue("ForceOlderDriver", args),
-                                        GetArgumentValue("UseNewestDriverPackFromGarraTo", args), false, ref ErrorCode);
+                                        GetArgumentValue("UseNewestDriverPackFromGarraTo", args), false, out ErrorCode);
 
                                     // A nonzero ErrorCode from the service takes priority over the
                                     // returned text, which is then not inspected.
@@ -134,7 +143,7 @@ namespace GarraTo.Services.Console
                                         GetArgumentValue("Manufacturer", args),
                                         _Version2,
                                         GetArgumentValue("ForceOlderDriver", args),
-                                        GetArgumentValue("UseNewestDriverPackFromGarraTo", args), false, ref ErrorCode2);
+                                        GetArgumentValue("UseNewestDriverPackFromGarraTo", args), false, out ErrorCode2);
 
                                     if (ErrorCode2 != 0)
                                         Environment.ExitCode = ErrorCode2;
@@ -186,7 +195,7 @@ namespace GarraTo.Services.Console
                                         License.WindowsBuildVersion_Get(),
                                         GetArgumentValue("ReleaseID", args, true),
                                         GetArgumentValue("SystemLanguage", args, true),
-                                        GetAssemblyVersion(), false, ref ErrorCode);
+                                        GetAssemblyVersion(), false, out ErrorCode);
 
                                     if (ErrorCode != 0)
                                         Environment.ExitCode = ErrorCode;
@@ -212,7 +221,7 @@ namespace GarraTo.Services.Console
                                     int errorcode3 = 0;
                                     // Only the error code decides the exit code. The returned
                                     // string does not affect it.
-                                    string returnString3 = win10IPURegister.RegisterContentPackage(GetArgumentValue("OperatingSystem", args, true), GetArgumentValue("ReleaseID", args, true), GetArgumentValue("SystemLanguage", args, true), GetAssemblyVersion(), ref errorcode3);
+                                    string returnString3 = win10IPURegister.RegisterContentPackage(GetArgumentValue("OperatingSystem", args, true), GetArgumentValue("ReleaseID", args, true), GetArgumentValue("SystemLanguage", args, true), GetAssemblyVersion(), out errorcode3);
                                     if (errorcode3 != 0)
                                         Environment.ExitCode = errorcode3;
                                     else
@@ -228,7 +237,7 @@ namespace GarraTo.Services.Console
                                     string _Version2 = GetAssemblyVersion();
                                     int errorcode = 0;
                                     // The exit code here likewise depends only on errorcode.
-                                    string returnString = win10ipuclear.DeleteStatistics(ref errorcode);
+                                    string returnString = win10ipuclear.DeleteStatistics(out errorcode);
                                     if (errorcode != 0)
                                         Environment.ExitCode = errorcode;
                                     else
