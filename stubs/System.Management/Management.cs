@@ -26,7 +26,7 @@ namespace System.Management
             if (!System.IO.File.Exists(File))
                 return new ManagementObject[0];
             return System.IO.File.ReadAllText(File).Replace("\r", "").Split(new[] { "\n\n" }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(Block => new ManagementObject(Block.Split('\n').Where(Line => Line.Contains("=")).ToDictionary(Line => Line.Substring(0, Line.IndexOf('=')).Trim(), Line => Line.Substring(Line.IndexOf('=') + 1).Trim())))
+                .Select(Block => new ManagementObject(Block.Split('\n').Select(Line => Line.Split(new[] { '=' }, 2)).Where(Pair => Pair.Length == 2).ToDictionary(Pair => Pair[0].Trim(), Pair => Pair[1].Trim())))
                 .ToArray();
         }
     }

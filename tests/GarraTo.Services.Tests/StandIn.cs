@@ -27,7 +27,7 @@ namespace GarraToTests
             Free.Start();
             int Port = ((IPEndPoint)Free.LocalEndpoint).Port;
             Free.Stop();
-            _Service = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(Bin, "CcsService.exe") + "\" " + Port + " \"" + DataFolder + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            _Service = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(Bin, "CcsService.exe") + "\" " + Port + " \"" + DataFolder + "\"") { UseShellExecute = false });
             for (int i = 0; i < 100; i++)
             {
                 try { new TcpClient("127.0.0.1", Port).Close(); break; }
