@@ -413,10 +413,11 @@ namespace GarraTo.Services.Console
                 Match split = mandatory.Find(z => (z.Index >= start) && (!(z.Index > (start + width)))); // Find first match after mandatory line break not to far away
                 // FindLast picks the boundary closest to the width limit, which packs as many
                 // words as fit onto the line. The "$" alternative matches at text.Length, so the
-                // tail of the text always offers a boundary once it is within reach.
-                if (split == null) split = boundaries.FindLast(z => (z.Index >= start) && (!(z.Index > (start + width)))); // If no line break found, fallback to last match/word before max width
-                // Reached only when no whitespace, punctuation or end of text falls within width
-                // characters, for example a single word longer than 77 characters.
+                // tail of the text always offers a boundary once it is within reach. A zero-width
+                // boundary at start itself is skipped, as it would never move start on.
+                if (split == null) split = boundaries.FindLast(z => (z.Index >= start) && (z.Index > start || z.Length > 0) && (!(z.Index > (start + width)))); // If no line break found, fallback to last match/word before max width
+                // Reached only when no whitespace, punctuation or end of text falls after start within
+                // width characters, for example a single word longer than 77 characters.
                 if (split == null) // If no break available, hard break at width end
                 {
                     // Substring(start, width) needs width characters left after start. Since "$"
@@ -427,7 +428,7 @@ namespace GarraTo.Services.Console
                 }
                 else // Break found, out it goes (Considering that there might be severalspaces/tabs after break, these would be trimmed/removed by start + width in next - and we need to preserve internal whitespace otherwise)
                 {
-                    // The text before the boundary becomes one line. A boundary at start itself
+                    // The text before the boundary becomes one line. A whitespace boundary at start
                     // produces an empty line, for example text that begins with a newline.
                     lines.AppendLine(text.Substring(start, split.Index - start));
                     // Skipping past the match drops the whitespace run that served as the break.

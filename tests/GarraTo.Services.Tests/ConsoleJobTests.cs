@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace GarraToTests
@@ -30,6 +31,11 @@ namespace GarraToTests
 
             Assert.Equal(0, Result.Item1);
             Assert.Contains("24 : --UseNewestDriverPackFromGarraTo is False and an older version of the" + Environment.NewLine + "     driverpack was found", Result.Item2);
+
+            // A token longer than the width right after a hyphen is hard broken, not wrapped forever.
+            Task<string> Wrapped = Task.Run(() => GarraTo.Services.Console.Program.WordWrap("a-" + new string('x', 10), 5));
+            Assert.True(Wrapped.Wait(5000));
+            Assert.Equal("a-|xxxxx|xxxxx|", Wrapped.Result.Replace(Environment.NewLine, "|"));
         }
 
         [Theory]
