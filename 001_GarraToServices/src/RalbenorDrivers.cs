@@ -73,7 +73,7 @@ namespace GarraTo.Services
                             // For example, "P01_7" splits into "P01" and "7". A reply with no
                             // underscore or with several keeps the API text and ExitCode 0.
                             string[] OutString_Array = OutString.Split('_'); // Get PackageID and UniqueVersion
-                            if (OutString_Array.Length == 2) // If the value @returned@ is an ID
+                            if (OutString_Array.Length == 2) // If the value returned is an ID
                             {
                                 string PackageID = OutString_Array[0];
                                 string UniqueVersion = OutString_Array[1];

@@ -38,10 +38,10 @@ namespace GarraTo.Services
                     string InstallationID = License.InstallationID_Get();
                     // This holds the machine UUID from WMI. It is Guid.Empty only when no row
                     // parses, and WMI failures are rethrown and caught below.
-                    Guid EmptyUID = License.GetUUID();
+                    Guid UUID = License.GetUUID();
 
                     WriteLogFile(Method, "Preparing and executing RalbenorOne API request");
-                    OutString = WebAPI._Webservice.RalbenorServicesGetContentPackageWin10IPUV20("<access-key>", InstallationID, EmptyUID, OperatingSystem, Edition, OperatingSystemBuild, ReleaseID, SystemLanguage, ExecutingAssemblyVersion, CloudLink);
+                    OutString = WebAPI._Webservice.RalbenorServicesGetContentPackageWin10IPUV20("<access-key>", InstallationID, UUID, OperatingSystem, Edition, OperatingSystemBuild, ReleaseID, SystemLanguage, ExecutingAssemblyVersion, CloudLink);
                     WriteLogFile(Method, "API Response: " + OutString);
                 }
                 else

@@ -44,12 +44,12 @@ namespace GarraTo.Services.Console
             {
                 Environment.ExitCode = 0;
 
-                string B = "";
+                string Arguments = "";
                 for (int i = 0; i < args.Length; i++)
                 {
-                    B = B + "'" + args[i] + "' ";
+                    Arguments = Arguments + "'" + args[i] + "' ";
                 }
-                Console.WriteLine("This application is called with arguments: " + B.Trim());
+                Console.WriteLine("This application is called with arguments: " + Arguments.Trim());
 
 
                 // Both a command and a method are required. With fewer than two arguments only the
@@ -57,17 +57,17 @@ namespace GarraTo.Services.Console
                 if (args.Length > 1)
                 {
                     //Process our ARGS
-                    string C = args[0].ToLower();
-                    string M = args[1].ToLower();
+                    string Command = args[0].ToLower();
+                    string Method = args[1].ToLower();
 
                     // Commands and methods are compared in lower case, so they are
                     // case-insensitive on the command line.
-                    switch (C.ToLower())
+                    switch (Command.ToLower())
                     {
                         case "license":
                             // Command: License
                             RalbenorOneProduct product;
-                            if (Enum.TryParse(M, true, out product) && Enum.IsDefined(typeof(RalbenorOneProduct), product))
+                            if (Enum.TryParse(Method, true, out product) && Enum.IsDefined(typeof(RalbenorOneProduct), product))
                             {
                                 LicenseResults LR = License.GetInstance("").CheckLicenseForServiceEnum(product);
                                 Console.WriteLine(License.GetLicenseResultNice(LR));
@@ -75,11 +75,11 @@ namespace GarraTo.Services.Console
                                     Environment.ExitCode = 30;
                             }
                             else
-                                Console.WriteLine("Error: Method '" + M + "' not recognized");
+                                Console.WriteLine("Error: Method '" + Method + "' not recognized");
                             break;
 
                         case "capadrivers":
-                            switch (M)
+                            switch (Method)
                             {
                                 case "getcontentpackage":
                                     // Command: RalbenorDrivers GetContentPackage
@@ -169,7 +169,7 @@ namespace GarraTo.Services.Console
                                     break;
                                 default:
                                     // Method not recognized
-                                    Console.WriteLine("Error: Method '" + M + "' not recognized");
+                                    Console.WriteLine("Error: Method '" + Method + "' not recognized");
                                     WriteRalbenorDriverHelp();
                                     break;
                             }
@@ -178,7 +178,7 @@ namespace GarraTo.Services.Console
                         // block.
                         case "win10ipu":
                         case "capawinupgrade":
-                            switch (M)
+                            switch (Method)
                             {
                                 case "getcontentpackage":
                                     // Command: RalbenorWinUpgrade GetContentPackage
@@ -217,7 +217,6 @@ namespace GarraTo.Services.Console
                                     // Command: RalbenorWinUpgrade RegisterContentPackage
                                     // Check GetArgument on individual methods
                                     Win10IPU win10IPURegister = new Win10IPU("");
-                                    string _Version3 = GetAssemblyVersion();
                                     int errorcode3 = 0;
                                     // Only the error code decides the exit code. The returned
                                     // string does not affect it.
@@ -234,7 +233,6 @@ namespace GarraTo.Services.Console
                                     //RalbenorWinUpgrade ClearStat
                                     // Check GetArgument on individual methods
                                     Win10IPU win10ipuclear = new Win10IPU("");
-                                    string _Version2 = GetAssemblyVersion();
                                     int errorcode = 0;
                                     // The exit code here likewise depends only on errorcode.
                                     string returnString = win10ipuclear.DeleteStatistics(out errorcode);
@@ -251,14 +249,14 @@ namespace GarraTo.Services.Console
                                     break;
                                 default:
                                     // Method not recognized
-                                    Console.WriteLine("Error: Method '" + M + "' not recognized");
+                                    Console.WriteLine("Error: Method '" + Method + "' not recognized");
                                     WriteWin10IPUHelp();
                                     break;
                             }
                             break;
 
                         case "windows11":
-                            switch (M)
+                            switch (Method)
                             {
                                 case "hardwarereadiness":
                                     // The registry path is passed to Validate as it stands. Each
@@ -277,7 +275,7 @@ namespace GarraTo.Services.Console
                                     break;
                                 default:
                                     // Method not recognized
-                                    Console.WriteLine("Error: Method '" + M + "' not recognized");
+                                    Console.WriteLine("Error: Method '" + Method + "' not recognized");
                                     // An unknown windows11 method prints the driver exit-code
                                     // help.
                                     WriteRalbenorDriverHelp();
@@ -286,7 +284,7 @@ namespace GarraTo.Services.Console
                             break;
 
                         default:
-                            Console.WriteLine("Error: Command '" + C + "' not recognized");
+                            Console.WriteLine("Error: Command '" + Command + "' not recognized");
                             WriteHelp();
                             break;
                     }
